@@ -83,7 +83,7 @@ public class PlayerScript : MonoBehaviour
                 if (hit.transform.tag == "Tower")
                 {
                     TowerUI.SetActive(true);
-                    TowerUIDamageText.GetComponent<TextMeshProUGUI>().text = "Damage: " + hit.transform.GetComponent<EnemieTowerScript>().damage.ToString() +1;
+                    TowerUIDamageText.GetComponent<TextMeshProUGUI>().text = "Damage: " + hit.transform.GetComponent<EnemieTowerScript>().damage.ToString();
                     TowerUICostText.GetComponent<TextMeshProUGUI>().text = hit.transform.GetComponent<EnemieTowerScript>().cost.ToString("n0");
 
                     if (selectedTower != null)
