@@ -94,6 +94,10 @@ public class GameTests
         float hp = target.hp;
         Until(() => !bullet);
         Assert.Equal(hp - tower.damage, target.hp);
+        foreach (var enemie in enemies)
+            enemie.transform.position = new Vector3(100, 100, 0);
+        Game.Command("wait 1.2");
+        Assert.Null(Find<BulletScript>());
     }
 
     [Fact]

@@ -121,6 +121,7 @@ public class EnemieTowerScript : MonoBehaviour
                 Collider2D[] enemies = Physics2D.OverlapCircleAll(transform.position, range, LayerMask.GetMask("Enemies"));
 
                 float minValue = Mathf.Infinity;
+                closestEnemie = null;
 
                 foreach (var item in enemies)
                 {
