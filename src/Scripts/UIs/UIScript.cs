@@ -39,7 +39,7 @@ public class UIScript : MonoBehaviour
     {
         if (playerScript.BasicSlimeCurrency >= basicSlimeCost)
         {
-            GameObject tower = Instantiate(BasicEnemieTower, Camera.main.ScreenToWorldPoint(Input.mousePosition), Quaternion.identity);
+            Instantiate(BasicEnemieTower, Camera.main.ScreenToWorldPoint(Input.mousePosition), Quaternion.identity);
             DestroyRadiusCircle();
         }     
     }
@@ -48,7 +48,7 @@ public class UIScript : MonoBehaviour
     {
         if(playerScript.PurpleSlimeCurrency >= purpleSlimeCost)
         {
-            GameObject tower = Instantiate(purpleEnemieTower, Camera.main.ScreenToWorldPoint(Input.mousePosition), Quaternion.identity);
+            Instantiate(purpleEnemieTower, Camera.main.ScreenToWorldPoint(Input.mousePosition), Quaternion.identity);
             DestroyRadiusCircle();
         }
     }
@@ -57,7 +57,7 @@ public class UIScript : MonoBehaviour
     {
         if (playerScript.OrangeSlimeCurrency >= orangeSlimeCost)
         {
-            GameObject tower = Instantiate(orangeEnemieTower, Camera.main.ScreenToWorldPoint(Input.mousePosition), Quaternion.identity);
+            Instantiate(orangeEnemieTower, Camera.main.ScreenToWorldPoint(Input.mousePosition), Quaternion.identity);
             DestroyRadiusCircle();
         }
     }
