@@ -6,7 +6,7 @@ public class EnemieSpawner : MonoBehaviour
     public GameObject[] Enemies;
 
     float timer;
-    float timer2;
+    float wavePauseTimer;
 
     public int idcounter;
 
@@ -55,11 +55,11 @@ public class EnemieSpawner : MonoBehaviour
 
             if (enemies.Length == 0)
             {
-                timer2 += Time.deltaTime;
+                wavePauseTimer += Time.deltaTime;
                 wavePauseText.gameObject.SetActive(true);
-                wavePauseText.text = "Next Wave in: " + Mathf.Floor(15 - timer2).ToString("n0") + " s";
+                wavePauseText.text = "Next Wave in: " + Mathf.Floor(15 - wavePauseTimer).ToString("n0") + " s";
 
-                if (timer2 >= 15)
+                if (wavePauseTimer >= 15)
                 {
                     Wave++;
                     maxEnemies += Wave * 2;
@@ -71,7 +71,7 @@ public class EnemieSpawner : MonoBehaviour
                     print(Wave);
                     print(maxEnemies);
 
-                    timer2 = 0;
+                    wavePauseTimer = 0;
                     wavePauseText.gameObject.SetActive(false);
                 }
             }
@@ -86,6 +86,6 @@ public class EnemieSpawner : MonoBehaviour
 
     public void SkipWaitTime() // Skips the time of the Wave Countdown
     {
-        timer2 = 15;
+        wavePauseTimer = 15;
     }
 }
