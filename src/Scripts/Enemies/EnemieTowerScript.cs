@@ -125,11 +125,11 @@ public class EnemieTowerScript : MonoBehaviour
 
                 foreach (var item in enemies)
                 {
-                    float temp = item.transform.GetComponent<EnemieScript>().distance;
+                    float distance = item.transform.GetComponent<EnemieScript>().distance;
 
-                    if (temp <= minValue)
+                    if (distance <= minValue)
                     {
-                        minValue = temp;
+                        minValue = distance;
                         closestEnemie = item.transform.gameObject;
                     }
                 }

@@ -91,22 +91,22 @@ public class PlayerScript : MonoBehaviour
 
                     selectedTower = hit.transform.gameObject;
 
-                    EnemieTowerScript etc = hit.transform.GetComponent<EnemieTowerScript>();
+                    EnemieTowerScript towerScript = hit.transform.GetComponent<EnemieTowerScript>();
 
-                    if (etc.type == "Basic")
+                    if (towerScript.type == "Basic")
                         TowerUICurrency.sprite = basicCurrencyImage;
 
-                    if (etc.type == "Purple")
+                    if (towerScript.type == "Purple")
                         TowerUICurrency.sprite = purpleCurrencyImage;
 
-                    if (etc.type == "Orange")
+                    if (towerScript.type == "Orange")
                         TowerUICurrency.sprite = orangeCurrencyImage;
 
                     if (currentRadiusCirlce != null)
                         Destroy(currentRadiusCirlce);
 
                     currentRadiusCirlce = Instantiate(towerRadiusCirclePrefab, hit.transform.position, Quaternion.identity);
-                    currentRadiusCirlce.transform.localScale = new Vector3(etc.range * 2, etc.range * 2, etc.range * 2);
+                    currentRadiusCirlce.transform.localScale = new Vector3(towerScript.range * 2, towerScript.range * 2, towerScript.range * 2);
 
                     selectedTower.transform.localScale = new Vector3(1.25f, 1.25f, 1.25f);
                     return;
